@@ -63,6 +63,11 @@ namespace Torbetor
                 System.Diagnostics.Debug.WriteLine(ex.ToString());
             }
         }
+        private void menuDebug_Click(object sender, RoutedEventArgs e)
+        {
+            ConstValue.WndDebug.Show();
+        }
+
         private void menuHelp_Click(object sender, RoutedEventArgs e)
         {
            

@@ -73,7 +73,7 @@ namespace Torbetor
                 dialog.RestoreDirectory = true; //控制对话框在关闭之前是否恢复当前目录
                 dialog.Filter = "Key Settings File (*.ksf) | *.ksf"; //文件类型下拉列表的内容，| 前的是提示文字，之后的是文件名
                 dialog.ValidateNames = true;
-                if (dialog.ShowDialog() == DialogResult.OK)
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     // File.Copy below does not overwrite, so any existing target file is deleted
                     // first.

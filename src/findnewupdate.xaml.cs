@@ -6,7 +6,6 @@ using System.Windows.Media.Animation;
 using System.Net;
 using System.Windows.Forms;
 using Torbetor.Update;
-using System.Data.SqlServerCe;
 
 namespace Torbetor
 {

@@ -5,7 +5,8 @@ namespace Torbetor.Common
         RS232,
         IR,
         DC12V,
-        Unknown
+        Unknown,
+        DEVICE_DEFAULT = -1
     };
     /// <summary>
     /// Values follow declaration order, so Alarm is 4, after UnKnown.

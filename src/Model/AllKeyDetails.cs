@@ -14,7 +14,7 @@ namespace Torbetor.Model
     /// 单个Key集合类，包含一个Key对应的不同品牌的指令
     /// </summary>
     [Serializable]
-    public class AllKeyDetails : ObservableObject
+    public class AllKeyDetails
     {
         /// <summary>
         /// 次级Keyset集合

@@ -13,7 +13,7 @@ namespace Torbetor.Model
     /// 所有KEY集合类
     /// </summary>
     [Serializable]
-    public class AllKeySet : ObservableObject
+    public class AllKeySet
     {
         /// <summary>
         /// 所有的Key集合

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlServerCe;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using GalaSoft.MvvmLight;
 namespace Torbetor.Model
 {
     [Serializable]
-    public class SchduleCollection : ObservableObject
+    public class SchduleCollection
     {
         private ObservableCollection<SchduleItem> _Schdules;
         public ObservableCollection<SchduleItem> Schdules
@@ -25,7 +25,7 @@ namespace Torbetor.Model
     }
 
     [Serializable]
-    public class SchduleItem : ObservableObject
+    public class SchduleItem
     {
         public SchduleItem()
         {

@@ -11,7 +11,7 @@ namespace Torbetor.Model
     /// 本地配置文件类，用来将预制配置保存到本地
     /// </summary>
     [Serializable]
-    public class TorbetorConfig : ObservableObject
+    public class TorbetorConfig
     {
         private SchduleCollection _schedules;
         public SchduleCollection Schedules

@@ -225,6 +225,7 @@ namespace Torbetor.ViewModel
                 );
 
             //读取程序配置信息
+            _appConfigs = BinarySerialize.DeSerialize<TorbetorConfig>(ConstValue.AppConfigName);
             if (_appConfigs == null)
                 _appConfigs = new TorbetorConfig();
 

@@ -1,4 +1,3 @@
-using System.Data.SqlServerCe;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;

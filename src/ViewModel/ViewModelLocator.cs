@@ -1,5 +1,5 @@
 using System.Windows;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using Torbetor.Design;
@@ -23,7 +23,7 @@ namespace Torbetor.ViewModel
         {
             // Runs once, before any property is read. ServiceLocator.Current must point at
             // SimpleIoc before the getters resolve anything.
-            Microsoft.Practices.ServiceLocation.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
+            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => SimpleIoc.Default);
 
             // The designer gets DesignDataService, so the database-backed DataService is not built
             // at design time.
