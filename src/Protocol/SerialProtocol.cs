@@ -226,7 +226,7 @@ namespace Torbetor.Protocol
             return 1;
         }
 
-        private static string ReadText(byte cmd, string comment)
+        internal static string ReadText(byte cmd, string comment)
         {
             m_Comm.SendDataValue(BuildFrame(cmd, new byte[0]), comment);
             return m_Comm.ReadStringDate();
