@@ -168,11 +168,11 @@ namespace Torbetor
         {
             if (e.AddedItems.Count == 0 || e.AddedItems[0].ToString() != "Add New")
                 return false;
-            Dispatcher.BeginInvoke(new Action(AddNewKeySet));
+            Dispatcher.BeginInvoke(new Action(OpenAddNewKeySet));
             return true;
         }
 
-        private void AddNewKeySet()
+        private void OpenAddNewKeySet()
         {
             KeySetItem rowItem = new KeySetItem(m_CurKeySet);
             rowItem.DeviceType = SelectedText(comDevice);
