@@ -42,6 +42,7 @@ namespace Torbetor
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             this.Visibility = System.Windows.Visibility.Hidden;
+            e.Cancel = true;
         }
 
         private static byte[] HexStringToByteArray(string s)

@@ -130,6 +130,7 @@ namespace Torbetor
 
         private void comProtocol_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (IsAddNew(e)) return;
             if (e.AddedItems.Count > 0)
             {
                 switch (e.AddedItems[0].ToString())
