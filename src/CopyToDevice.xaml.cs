@@ -21,16 +21,17 @@ namespace Torbetor
         }
         private void butProceed_Click(object sender, RoutedEventArgs e)
         {
-            this.Close();
             CopyingWnd oDlg = new CopyingWnd();
-            // This dialog is already closing, so the progress window gets its owner instead.
+            // The progress window gets this dialog's owner.
             oDlg.Owner = Owner;
             if (oDlg.ShowDialog() == true)
             {
 
-                // Only success from the progress window reports true.
+                // Only success from the progress window reports true; setting it closes this dialog.
                 this.DialogResult = true;
             }
+            else
+                this.Close();
         }
      
     }

@@ -94,6 +94,7 @@ namespace Torbetor
                     try
                     {
                         down.DownloadFile(new System.Uri(m_strUpdateURL + "/dat/stand_db.sdf"), strDbPath);
+                        m_RWINI.IniWriteValue("ver", "version", strValue);
                         MessageBox.Show("Database update successful");
                     }
                     catch

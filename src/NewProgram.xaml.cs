@@ -30,7 +30,7 @@ namespace Torbetor
             // The item template is built in code only when the NT version check passes. Otherwise
             // both lists keep whatever template they already have.
             if (Environment.OSVersion.Platform == PlatformID.Win32NT &&
-                (Environment.OSVersion.Version.Major >= 6 && Environment.OSVersion.Version.Minor >= 2))
+                Environment.OSVersion.Version >= new Version(6, 2))
             {
                 DoDataBinding();
             }
@@ -75,13 +75,15 @@ namespace Torbetor
                 dialog.ValidateNames = true;
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    // File.Copy below does not overwrite, so any existing target file is deleted
-                    // first.
+                    // Any existing target file is deleted first.
                     if (System.IO.File.Exists(dialog.FileName))
                         System.IO.File.Delete(dialog.FileName);
 
-                    // Drops the entries for the other keypad before saving. A master removes keys
-                    // 7 to 12; an extension removes keys 1 to 6.
+                    // Drops the entries for the other keypad from a copy that is saved to the file;
+                    // the program keeps them. A master removes keys 7 to 12; an extension removes
+                    // keys 1 to 6.
+                    TorbetorConfig config = new TorbetorConfig { Schedules = ConstValue.CurrentLocator.Main.AppConfigs.Schedules };
+                    config.KeySets.CurKeySets = new System.Collections.ObjectModel.ObservableCollection<AllKeyDetails>(ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets);
                     int iTemp = -1;
                     if (ConstValue.CurrentLocator.Main.bIsMaster)
                     {
@@ -92,13 +94,13 @@ namespace Torbetor
                         iTemp = 1;
                     }
 
-                    for (int i = 0; i < ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.Count;i++ )
+                    for (int i = 0; i < config.KeySets.CurKeySets.Count;i++ )
                     {
                         for (int j = iTemp; j <= iTemp + 5; j++)
                         {
-                            if (ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets[i].KeyName == j)
+                            if (config.KeySets.CurKeySets[i].KeyName == j)
                             {
-                                ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets.RemoveAt(i);
+                                config.KeySets.CurKeySets.RemoveAt(i);
                                 // Steps back after RemoveAt so the element that shifted into slot
                                 // i is still checked.
                                 i--;
@@ -109,11 +111,11 @@ namespace Torbetor
 
                     // Records whether this file was saved from a master so it can be told apart
                     // later.
-                    ConstValue.CurrentLocator.Main.AppConfigs.bIsMasterSaveLocal = ConstValue.CurrentLocator.Main.bIsMaster;
+                    config.bIsMasterSaveLocal = ConstValue.CurrentLocator.Main.bIsMaster;
                     string strCfgFileName = System.Windows.Forms.Application.StartupPath + "./dat/Torbetor.ksf";
-                    //先保存到内存的文件里，然后再复制到外部文件夹
+                    //先保存全部设置到程序的文件里，然后把副本保存到外部文件
                     BinarySerialize.Serialize(ConstValue.CurrentLocator.Main.AppConfigs, strCfgFileName);
-                    File.Copy(strCfgFileName, dialog.FileName);
+                    BinarySerialize.Serialize(config, dialog.FileName);
                     ConstValue.CurrentLocator.NewProgramWnd.RefreshStatus();
                 }
             }

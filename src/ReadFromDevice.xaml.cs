@@ -25,8 +25,8 @@ namespace Torbetor
 
 		    try
 		    {
-		        // Disposing first makes the 100 ms periodic timer act as a one-shot, so the read
-		        // is not started again. Disposal errors are ignored.
+		        // The timer fires once; it is disposed first. Disposal errors, such as a timer
+		        // not yet assigned, are ignored.
 		        wnd.m_Timer.Dispose();
 		    }
 		    catch (Exception)
@@ -92,8 +92,8 @@ namespace Torbetor
             ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules.Clear();
 
 			// A due time of 0 starts the read at once on a thread-pool thread, with this window as
-			// the state.
-			m_Timer = new Timer(TimerCallbackFunction, this, 0, 100);
+			// the state; it does not fire again.
+			m_Timer = new Timer(TimerCallbackFunction, this, 0, Timeout.Infinite);
 		}
 
 		private void butCancel_Click(object sender, RoutedEventArgs e)

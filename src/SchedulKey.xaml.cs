@@ -208,9 +208,9 @@ namespace Torbetor
                     //  Any other item is unchecked
                     else if (sourceCheckBox.IsChecked == false)
                     {
-                        // Set before ALL is unchecked, so that the ALL branch does not clear the
-                        // remaining days.
-                        m_bAllItemsTag = true;
+                        // Set only when ALL is unchecked below, so that the ALL branch does not
+                        // clear the remaining days.
+                        m_bAllItemsTag = (cbObjects.Items[0] as SelectableObject).IsSelected;
 
                         // Check to see if the ALL is already unchecked
                         SelectableObject allContentObj = cbObjects.Items[0] as SelectableObject;

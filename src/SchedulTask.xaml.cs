@@ -46,8 +46,8 @@ namespace Torbetor
             // 设置当前计划任务
             foreach (var schedul in ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules)
             {
-                // Saved schedules beyond the 30th are not shown. If any slot qualifies on Save,
-                // they are dropped, because the whole collection is replaced.
+                // Saved schedules beyond the 30th are not shown. On Save they are dropped, because
+                // the whole collection is replaced.
                 if (nCnt < 30)
                 {
                     m_SchedulKey[nCnt++].InitSchedule(schedul);
@@ -91,16 +91,12 @@ namespace Torbetor
                 }
             }
 
-            // When nothing qualifies, the existing schedules are kept, so this dialog cannot empty
-            // the list.
-            if (Schedules.Schdules.Count > 0)
-            {
-                // Clear raises a reset on the old collection for anything still bound to it before
-                // the new instance replaces it.
-                ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules.Clear();
-                ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules = new System.Collections.ObjectModel.ObservableCollection<Torbetor.Model.SchduleItem>(Schedules.Schdules);
-
-            }
+            // The qualifying slots replace the existing schedules; when none qualifies, the list
+            // is emptied.
+            // Clear raises a reset on the old collection for anything still bound to it before
+            // the new instance replaces it.
+            ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules.Clear();
+            ConstValue.CurrentLocator.Main.AppConfigs.Schedules.Schdules = new System.Collections.ObjectModel.ObservableCollection<Torbetor.Model.SchduleItem>(Schedules.Schdules);
 
 
             string filePath = System.Windows.Forms.Application.StartupPath + "./dat/Torbetor.ksf";

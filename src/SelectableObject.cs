@@ -90,7 +90,7 @@ namespace Torbetor
 
         public override string ToString()
         {
-            return KeyWnd.m_SelectString;
+            return KeyWnd != null ? KeyWnd.m_SelectString : ObjectData;
         }
     }
 }

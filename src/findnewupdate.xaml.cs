@@ -86,6 +86,7 @@ namespace Torbetor
             else
             {
                 CopyFailed informWnd = new CopyFailed("Please check the configure,click menu Update->Update set","");
+                informWnd.ShowDialog();
                 this.Close();
             }
             

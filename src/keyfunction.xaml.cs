@@ -57,9 +57,9 @@ namespace Torbetor
                 //16进制字符串
                 mHex = mHex.Replace(" ", "");
                 if (mHex.Length <= 0) return "";
-                byte[] vBytes = new byte[mHex.Length / 2];
+                byte[] vBytes = new byte[(mHex.Length + 1) / 2];
                 for (int i = 0; i < mHex.Length; i += 2)
-                    if (!byte.TryParse(mHex.Substring(i, 2), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i / 2]))
+                    if (!byte.TryParse(mHex.Substring(i, Math.Min(2, mHex.Length - i)), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i / 2]))
                         vBytes[i / 2] = 0;//end for
                 string s = BitConverter.ToString(vBytes).Replace("-", " ");
                 return s;
@@ -81,9 +81,9 @@ namespace Torbetor
             {
                 mHex = mHex.Replace(" ", "");
                 if (mHex.Length <= 0) return "";
-                byte[] vBytes = new byte[mHex.Length / 2];
+                byte[] vBytes = new byte[(mHex.Length + 1) / 2];
                 for (int i = 0; i < mHex.Length; i += 2)
-                    if (!byte.TryParse(mHex.Substring(i, 2), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i / 2]))
+                    if (!byte.TryParse(mHex.Substring(i, Math.Min(2, mHex.Length - i)), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i / 2]))
                         vBytes[i / 2] = 0;//end for
 
                 char[] tempchar = new char[vBytes.Length];
@@ -232,7 +232,7 @@ namespace Torbetor
         {
             m_CurKeySet.IsUsed = chkIndex.IsChecked == true;
             m_CurKeySet.FunctionType = comFunction.Text;
-            string controlCode = string.Empty;
+            string controlCode = txtCode.Text;
             if (m_HexShow)
             {
                 string s = txtCode.Text;

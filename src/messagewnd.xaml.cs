@@ -58,6 +58,7 @@ namespace Torbetor
                         { }
                     });
                     wnd.Dispatcher.Invoke(DispatcherPriority.Normal, action);
+                    return;
                 }
             } 
             wnd.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(
@@ -97,8 +98,8 @@ namespace Torbetor
         // While the learning is runing
         private void Window_ContentRendered(object sender, EventArgs e)
         {
-            // Start the timer to check whether the learning is successful every 100ms
-            m_Timer = new Timer(new TimerCallback(TimerCallbackFunction), this,0,100);
+            // Start the timer once to run the learning and check whether it is successful
+            m_Timer = new Timer(new TimerCallback(TimerCallbackFunction), this,0,Timeout.Infinite);
         }
     }
 }

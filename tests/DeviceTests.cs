@@ -85,6 +85,15 @@ namespace Torbetor.Tests
             var read = new TorbetorConfig();
             Assert.Equal(1, SerialProtocol.ReadFromDevice(read));
             Assert.Equal(Describe(program), Describe(read));
+
+            // The write's checksum fed in pieces is the checksum of the whole.
+            byte[] payloads = { 0x12, 0x34, 0x56 };
+            using (var xor = new XORChksum())
+            {
+                xor.TransformBlock(payloads, 0, 2, null, 0);
+                xor.TransformFinalBlock(payloads, 2, 1);
+                Assert.Equal(new byte[] { 0x70, 0, 0, 0 }, xor.Hash);
+            }
         }
 
         [Fact]

@@ -152,6 +152,7 @@ namespace Torbetor.Common
                         }
                         catch (Exception)
                         {
+                            m_Serial.Close();
                         }
                     }
                 }
@@ -244,6 +245,7 @@ namespace Torbetor.Common
                         }
                         catch (InvalidOperationException ex)
                         {
+                            nRet = -1;
                             System.Windows.Forms.MessageBox.Show(ex.Message);
                         }
                         catch (ArgumentOutOfRangeException ex)
@@ -381,7 +383,8 @@ namespace Torbetor.Common
                 System.Diagnostics.Debug.WriteLine("\r\n"+commet+"\r\n");
                 System.Diagnostics.Debug.WriteLine(BitConverter.ToString(data).Replace("-", " "));
 
-                for (int i = 0; i < m_RetryTimes; i++)
+                int retryTimes = m_RetryTimes;
+                for (int i = 0; i < retryTimes; i++)
                 {
                     
                     if (m_LoopModel)
@@ -416,7 +419,7 @@ namespace Torbetor.Common
                         }
                         catch (TimeoutException)
                         {
-                            m_RetryTimes--;
+                            retryTimes--;
                         }
                         catch (ArgumentNullException ex)
                         {

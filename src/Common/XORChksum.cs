@@ -17,10 +17,10 @@ namespace Torbetor.Common
 
         protected override void HashCore(byte[] array, int ibStart, int cbSize)
         {
-            // The result depends only on the bytes passed in this call; the 0xffff start value is
-            // replaced, not mixed in. Example: bytes 12 34 give 0x26.
-            uint v = array[ibStart];  //数组唯安素
-            for (int j = ibStart + 1; j < cbSize + ibStart; ++j)
+            // The XOR carries over between calls until Initialize; the 0xffff start value only marks
+            // that nothing was hashed yet and is not mixed in. Example: bytes 12 34 give 0x26.
+            uint v = xorValue == 0xffff ? 0 : xorValue;
+            for (int j = ibStart; j < cbSize + ibStart; ++j)
             {
                 v = v ^ array[j];  //异或校验
             }

@@ -58,6 +58,7 @@ namespace Torbetor.Model
             {
                 IEnumerable<AllKeyDetails> keyset = from v in ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets
                                                     where v.KeyName == i
+                                                        && (v.SubKeySets.Where(b => b.IsUsed).Any())
                                                     select v;
 
                 if (keyset.Distinct().Any())

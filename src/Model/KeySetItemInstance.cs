@@ -150,8 +150,8 @@ namespace Torbetor.Model
 
             if (bInsertAddNew) controlTypeCollection.Insert(0, "Add New");
             // Projectors always get "DC12V" at the end, after any stored types, even when no
-            // stored row matches.
-            if (device == "Projector")
+            // stored row matches; a stored DC12V row keeps its place instead.
+            if (device == "Projector" && !controlTypeCollection.Contains("DC12V"))
             {
                 controlTypeCollection.Add("DC12V");
             }
