@@ -61,7 +61,7 @@ namespace Torbetor.Model
         /// distinct types. For stored types "TV" and "Projector" it returns Select, Add New,
         /// Projector, TV.
         /// </summary>
-        public ObservableCollection<String> GetDeviceTypeCollection(bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1))
+        public ObservableCollection<String> GetDeviceTypeCollection(bool bInsertAddNew = true, ControlType protocol = ControlType.DEVICE_DEFAULT)
         {
             ObservableCollection<String> deviceTypeCollection = new ObservableCollection<String>();
 
@@ -117,10 +117,10 @@ namespace Torbetor.Model
 
         private bool FilterControlCodeByType(ControlType protocol, ControlType type)
         {
-            // Unknown and (ControlType)(-1), the default for omitted arguments, both mean "no
-            // protocol filter".
+            // Unknown and DEVICE_DEFAULT, the default for omitted arguments, both mean "no protocol
+            // filter".
             if (protocol == ControlType.Unknown) return true;
-            if (protocol == (ControlType)(-1)) return true;
+            if (protocol == ControlType.DEVICE_DEFAULT) return true;
             return protocol == type;
         }
 
@@ -172,7 +172,7 @@ namespace Torbetor.Model
         #endregion
 
         #region Model Name
-        public ObservableCollection<String> GetModelNameCollection(String device, String brand, bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1))
+        public ObservableCollection<String> GetModelNameCollection(String device, String brand, bool bInsertAddNew = true, ControlType protocol = ControlType.DEVICE_DEFAULT)
         {
             ObservableCollection<String> modelNameCollection = new ObservableCollection<String>();
 
@@ -198,7 +198,7 @@ namespace Torbetor.Model
         #endregion Model Name
 
         #region Function Name
-        public ObservableCollection<String> GetFunctionCollection(String device, String brand, String model, ControlType protocol = (ControlType)(-1), bool bInsertAddNew = true, Boolean? bIsRS232 = null)
+        public ObservableCollection<String> GetFunctionCollection(String device, String brand, String model, ControlType protocol = ControlType.DEVICE_DEFAULT, bool bInsertAddNew = true, Boolean? bIsRS232 = null)
         {
             ObservableCollection<String> functionCollection = new ObservableCollection<String>();
             // With an Unknown protocol the list holds only "Select", and "Add New" is left out
@@ -232,7 +232,7 @@ namespace Torbetor.Model
         #endregion Function Name
 
         #region Brand Name
-        public ObservableCollection<String> GetBrandNameCollection(String device, bool bInsertAddNew = true, ControlType protocol = (ControlType)(-1))
+        public ObservableCollection<String> GetBrandNameCollection(String device, bool bInsertAddNew = true, ControlType protocol = ControlType.DEVICE_DEFAULT)
         {
             ObservableCollection<String> brandNameCollection = new ObservableCollection<String>();
 
