@@ -81,7 +81,7 @@ namespace Torbetor
         public override void butFunction_Click(object sender, RoutedEventArgs e)
         {
             m_bAutoUpdate = radAuto.IsChecked.Value;
-            m_strUpdateURL = this.tboxUpdateURL.Text.Trim().ToString();
+            m_strUpdateURL = this.tboxUpdateURL.Text.Trim();
             // Stored as "1" or "0" through Convert.ToInt32, which are the values the constructor
             // parses back.
             m_RWINI.IniWriteValue("auto","update",Convert.ToInt32(m_bAutoUpdate).ToString());

@@ -165,7 +165,7 @@ namespace Torbetor
                 this.Dispatcher.Invoke(
                     updatePbDelegate,
                     System.Windows.Threading.DispatcherPriority.Background,
-                    new object[] { RangeBase.ValueProperty, (double)iValue }
+                    new object[] { RangeBase.ValueProperty, iValue }
                 );
             }
         }

@@ -58,7 +58,7 @@ namespace Torbetor
         public override void butFunction_Click(object sender, System.Windows.RoutedEventArgs e)
         {
            
-            m_strUpdateURL = tboxUpdateURL.Text.Trim().ToString();
+            m_strUpdateURL = tboxUpdateURL.Text.Trim();
             
             System.Net.WebClient down = new System.Net.WebClient();
             string strFileName = "version.ini";

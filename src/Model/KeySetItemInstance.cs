@@ -73,7 +73,7 @@ namespace Torbetor.Model
 
                 var distinctList = deviceType.ToList();   //需要转换成List再排序，否则存在异常
                 var orderDistinctList = from v in distinctList
-                                        orderby v.ToString()
+                                        orderby v
                                         select v;
                 if (orderDistinctList.Any())
                 {
@@ -213,7 +213,7 @@ namespace Torbetor.Model
 
                     var distinctList = functions.ToList();   //需要转换成List再排序，否则存在异常
                     var orderDistinctList = from v in distinctList
-                                            orderby v.ToString()
+                                            orderby v
                                             select v;
 
                     if (orderDistinctList.Any())
@@ -247,7 +247,7 @@ namespace Torbetor.Model
 
                 var distinctList = brandName.ToList();   //需要转换成List再排序，否则存在异常
                 var orderDistinctList = from v in distinctList
-                                        orderby v.ToString()
+                                        orderby v
                                         select v;
                 if (orderDistinctList.Any())
                 {
@@ -385,8 +385,8 @@ namespace Torbetor.Model
                 // The database is written before the in-memory copy is changed.
                 SQLiteDBInterface.UpdateUserCollectionToDB(item.Id, keySetItem.ControlCode, keySetItem.SerialPortCfg);
                 var index = KeySetItemCollection.IndexOf(item);
-                KeySetItemCollection[index].ControlCode = keySetItem.ControlCode.ToString();
-                KeySetItemCollection[index].SerialPortCfg = keySetItem.SerialPortCfg.ToString();
+                KeySetItemCollection[index].ControlCode = keySetItem.ControlCode;
+                KeySetItemCollection[index].SerialPortCfg = keySetItem.SerialPortCfg;
             }
         }
 
