@@ -20,7 +20,6 @@ namespace Torbetor
             // throws and the catch shows the message.
             cmbCom.SelectedIndex = 0; //default select first com
 
-            string nn = cmbCom.Items.Count.ToString();
             try
             {
                 m_Serial.PortName = cmbCom.SelectedItem.ToString();

@@ -47,7 +47,7 @@ namespace Torbetor
             else
             {
                 // Only constructed; the instance is not kept.
-                FindNewUpdate updata = new FindNewUpdate();  //正常启动前查是否有新的文件
+                new FindNewUpdate();  //正常启动前查是否有新的文件
             }
             menuVersion.Header = "Torbetor version: " + Assembly.GetEntryAssembly().GetName().Version.ToString();
 

@@ -36,8 +36,7 @@ namespace Torbetor
                 {
                     tempByte[i] = (byte)tempChar[i];
                 }
-                string s = BitConverter.ToString(tempByte).Replace("-", " ");
-                return s;
+                return BitConverter.ToString(tempByte).Replace("-", " ");
             }
             catch (Exception ee)
             {
@@ -61,8 +60,7 @@ namespace Torbetor
                 for (int i = 0; i < mHex.Length; i += 2)
                     if (!byte.TryParse(mHex.Substring(i, Math.Min(2, mHex.Length - i)), System.Globalization.NumberStyles.HexNumber, null, out vBytes[i / 2]))
                         vBytes[i / 2] = 0;//end for
-                string s = BitConverter.ToString(vBytes).Replace("-", " ");
-                return s;
+                return BitConverter.ToString(vBytes).Replace("-", " ");
             }
             catch (Exception ee)
             {
@@ -91,8 +89,7 @@ namespace Torbetor
                 {
                     tempchar[i] = (char)vBytes[i];
                 }
-                string s = new string(tempchar);
-                return s;
+                return new string(tempchar);
             }
             catch (Exception ee)
             {

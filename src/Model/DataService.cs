@@ -17,12 +17,7 @@ namespace Torbetor.Model
 
         public void GetShowExtPanel(Action<ExtPanelItem, Exception> callback)
         {
-            bool bIsShow = false;
-
-            var bState = ConstValue.CurrentLocator.Main.bIsMaster;
-            bIsShow = !bState;
-
-            var item = new ExtPanelItem(bIsShow);
+            var item = new ExtPanelItem(!ConstValue.CurrentLocator.Main.bIsMaster);
             callback(item, null);
         }
 
