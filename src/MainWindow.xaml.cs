@@ -40,8 +40,8 @@ namespace Torbetor
             // that run.
             if (strFirst == "0" || strFirst == "" || strFirst == null)
             {
-                AutoUpdateDB autoUpHq = new AutoUpdateDB();
-                autoUpHq.ShowDialog();
+                AutoUpdateDB wndAutoUpdate = new AutoUpdateDB();
+                wndAutoUpdate.ShowDialog();
                 ini.IniWriteValue("first", "first", "1");
             }
             else

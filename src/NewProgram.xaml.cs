@@ -84,19 +84,19 @@ namespace Torbetor
                     // keys 1 to 6.
                     TorbetorConfig config = new TorbetorConfig { Schedules = ConstValue.CurrentLocator.Main.AppConfigs.Schedules };
                     config.KeySets.CurKeySets = new System.Collections.ObjectModel.ObservableCollection<AllKeyDetails>(ConstValue.CurrentLocator.Main.AppConfigs.KeySets.CurKeySets);
-                    int iTemp = -1;
+                    int iFirstRemovedKey = -1;
                     if (ConstValue.CurrentLocator.Main.bIsMaster)
                     {
-                        iTemp = 7;
+                        iFirstRemovedKey = 7;
                     }
                     else
                     {
-                        iTemp = 1;
+                        iFirstRemovedKey = 1;
                     }
 
                     for (int i = 0; i < config.KeySets.CurKeySets.Count;i++ )
                     {
-                        for (int j = iTemp; j <= iTemp + 5; j++)
+                        for (int j = iFirstRemovedKey; j <= iFirstRemovedKey + 5; j++)
                         {
                             if (config.KeySets.CurKeySets[i].KeyName == j)
                             {

@@ -71,18 +71,18 @@ namespace Torbetor
                 // code; any other type needs a non-empty ControlCode.
                 if (item.IsSelected == true)
                 {
-                    SchduleItem rsi = item.GetValue();
+                    SchduleItem schdule = item.GetValue();
 					
-                    if (rsi != null)
+                    if (schdule != null)
                     {
-                        if (null != rsi.keySetInfo)
+                        if (null != schdule.keySetInfo)
                         {
-                            if (rsi.keySetInfo.CommProtal == ControlType.DC12V)
+                            if (schdule.keySetInfo.CommProtal == ControlType.DC12V)
                             {
-                                Schedules.Schdules.Add(rsi);
+                                Schedules.Schdules.Add(schdule);
                             }
-                            else if (rsi.keySetInfo.ControlCode.Length > 0)  //IR
-                                Schedules.Schdules.Add(rsi);
+                            else if (schdule.keySetInfo.ControlCode.Length > 0)  //IR
+                                Schedules.Schdules.Add(schdule);
 
                         }
 

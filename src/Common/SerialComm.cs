@@ -64,7 +64,7 @@ namespace Torbetor.Common
                         {
                             m_Serial.WriteLine("\n" + commet);
                             m_Serial.WriteLine(BitConverter.ToString(data).Replace("-", " "));
-                            String hex = ReadStringDate();
+                            String hex = ReadStringData();
                             if (hex.Contains("ok"))
                                 return true;
                         }
@@ -75,7 +75,7 @@ namespace Torbetor.Common
                                 m_Serial.Write(data, 0, data.Length);
                                 System.Threading.Thread.Sleep(100);
 
-                                byte[] datas = ReadDate(0).ToArray();
+                                byte[] datas = ReadData(0).ToArray();
 
                                 if (datas.Length == data.Length)
                                 {
@@ -180,9 +180,9 @@ namespace Torbetor.Common
         {
             if (m_Serial.IsOpen)
             {
-                Byte[] handShark = new Byte[] { 0xAA, 0x03, 0x00, 0x18, 0x01, 0x01, 0x01, 0xFE, 0x1F };
+                Byte[] handShake = new Byte[] { 0xAA, 0x03, 0x00, 0x18, 0x01, 0x01, 0x01, 0xFE, 0x1F };
 
-                 return SendData(handShark, "HandShark");
+                 return SendData(handShake, "HandShark");
             }
             else
                 return false;
@@ -201,7 +201,7 @@ namespace Torbetor.Common
         /// <summary>
         /// read binary data
         /// </summary>
-        public MemoryStream ReadDate(int emuType = 0)
+        public MemoryStream ReadData(int emuType = 0)
         {
             if (!m_Serial.IsOpen)
                 return null;
@@ -270,7 +270,7 @@ namespace Torbetor.Common
         /// <summary>
         /// read string ,ascIIi
         /// </summary>
-        public string ReadStringDate()
+        public string ReadStringData()
         {
             if (m_Serial.IsOpen)
             {
@@ -392,7 +392,7 @@ namespace Torbetor.Common
                         
                         m_Serial.WriteLine("\n" + commet);
                         m_Serial.WriteLine(System.BitConverter.ToString(data).Replace("-", " "));
-                        String hex = ReadStringDate();
+                        String hex = ReadStringData();
                         if (hex.Contains("ok"))
                             return true;
                     }
@@ -407,7 +407,7 @@ namespace Torbetor.Common
                             if (bSleep || !IsReadMode)
                                 System.Threading.Thread.Sleep(m_DelayTimes);
 
-                            String hex = ReadStringDate();
+                            String hex = ReadStringData();
                             if (hex.Contains("ok"))
                             {
                                 if (bSleep || !IsReadMode)
@@ -464,11 +464,11 @@ namespace Torbetor.Common
         }
         #endregion
 
-        private bool bt;
+        private bool m_bReadMode;
         public bool IsReadMode
         {
-            get { return bt; }
-            set { bt = value; }
+            get { return m_bReadMode; }
+            set { m_bReadMode = value; }
         }
 
         #region IDisposable 成员

@@ -89,10 +89,10 @@ namespace Torbetor.Protocol
                 return string.Empty;
 
             var received = new MemoryStream();
-            // ReadDate 每次在 0.5 秒没有数据后返回
+            // ReadData 每次在 0.5 秒没有数据后返回
             for (int i = 0; i < 20 && !m_bCancel; i++)
             {
-                byte[] part = m_Comm.ReadDate().ToArray();
+                byte[] part = m_Comm.ReadData().ToArray();
                 received.Write(part, 0, part.Length);
 
                 byte[] data = received.ToArray();
@@ -188,7 +188,7 @@ namespace Torbetor.Protocol
         {
             m_bCancel = false;
             m_Comm.SendDataValue(BuildFrame(CMD_READ, new byte[0]), "ReadFromDevice");
-            byte[] data = m_Comm.ReadDate().ToArray();
+            byte[] data = m_Comm.ReadData().ToArray();
             if (data.Length == 0)
                 return 0;
 
@@ -229,7 +229,7 @@ namespace Torbetor.Protocol
         internal static string ReadText(byte cmd, string comment)
         {
             m_Comm.SendDataValue(BuildFrame(cmd, new byte[0]), comment);
-            return m_Comm.ReadStringDate();
+            return m_Comm.ReadStringData();
         }
 
         /// <summary>
