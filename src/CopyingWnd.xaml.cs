@@ -57,7 +57,7 @@ namespace Torbetor
 
             if (SerialProtocol.IsSerialPortOk)
             {
-                int iChecksum = SerialProtocol.WriteToDevice2();
+                int iChecksum = SerialProtocol.WriteToDevice();
 
                 wnd.Dispatcher.Invoke(
                      DispatcherPriority.Normal,

@@ -111,7 +111,7 @@ namespace Torbetor.Protocol
         /// <summary>
         /// 把当前配置写入设备, 返回校验和; 设备没有应答或取消时为 -1
         /// </summary>
-        public static int WriteToDevice2()
+        public static int WriteToDevice()
         {
             return WriteToDevice(ConstValue.CurrentLocator.Main.AppConfigs);
         }
